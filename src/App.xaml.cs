@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace VelriRel
+{
+    public partial class App : Application
+    {
+    }
+}
