@@ -48,9 +48,9 @@ namespace VelriRel
                 // The 32-bit registry view is opened explicitly, so on 64-bit Windows the key is
                 // read from the WOW6432Node redirect.
                 using (var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
-                using (var key = baseKey.OpenSubKey("SOFTWARE\\ContinuumXI"))
+                using (var key = baseKey.OpenSubKey(Constants.REGISTRY_ROOT_KEY))
                 {
-                    string installPath = key?.GetValue("InstallPath") as string;
+                    string installPath = key?.GetValue(Constants.REGISTRY_INSTALL_PATH_VALUE) as string;
                     LogOperation("CheckInstallation", "Checking installation path in registry: " + installPath);
                     // Only a non-empty value counts; the folder itself is not checked. On an
                     // exception the flag is cleared, but the settings path keeps its previous
@@ -79,9 +79,11 @@ namespace VelriRel
             // a folder that does not exist, or the read throws.
             try
             {
-                using (var key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\ContinuumXI"))
+                // The same 32-bit view that CheckInstallation and RegistryManager use.
+                using (var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+                using (var key = baseKey.OpenSubKey(Constants.REGISTRY_ROOT_KEY))
                 {
-                    string installPath = key?.GetValue("InstallPath") as string;
+                    string installPath = key?.GetValue(Constants.REGISTRY_INSTALL_PATH_VALUE) as string;
                     if (!string.IsNullOrEmpty(installPath) && Directory.Exists(installPath))
                     {
                         return installPath;

@@ -220,7 +220,7 @@ namespace VelriRel
 
                 // Find the launcher entry
                 var launcherEntry = Array.Find(launcherFiles, entry =>
-                    entry.RelativePath.EndsWith("ContinuumXI-Launcher.exe", StringComparison.OrdinalIgnoreCase));
+                    entry.RelativePath.EndsWith(Constants.LAUNCHER_EXECUTABLE, StringComparison.OrdinalIgnoreCase));
 
                 // Matched by file-name suffix, ignoring case, and the first match wins. If there
                 // is no entry, the method returns without a message.

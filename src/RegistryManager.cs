@@ -158,10 +158,10 @@ namespace VelriRel
         private void ProcessRegistryEntries(string installPath)
         {
             var registryData = ParseRegistryConfig();
-            // This checks the operating system, not the process. A 32-bit build on 64-bit Windows
-            // still writes to the 64-bit view, so keys are not redirected under WOW6432Node.
-            var is64Bit = Environment.Is64BitOperatingSystem;
-            var registryView = is64Bit ? RegistryView.Registry64 : RegistryView.Registry32;
+            // The modules registered here are 32-bit, so the 32-bit view is used: on 64-bit Windows
+            // SOFTWARE resolves under WOW6432Node, where InstallationManager and UninstallManager
+            // look too.
+            var registryView = RegistryView.Registry32;
             
             using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView);
                 
