@@ -454,9 +454,10 @@ namespace VelriRel
                 }
             }
             /// <summary>
-            /// Of all the options, only the padmode000 line is written; every other line is copied
-            /// through unchanged. The file is looked for under config/boot in the install path
-            /// first, then in the same place under its parent.
+            /// Every option is written under the key LoadFromIniSection reads it from; lines outside
+            /// [ffxi.registry] and unknown keys are copied through unchanged. The file is looked
+            /// for under config/boot in the install path first, then in the same place under its
+            /// parent.
             /// </summary>
             public void SaveGameSettings()
             {
@@ -483,8 +484,8 @@ namespace VelriRel
                     List<string> lines;
                     if (!File.Exists(configPath))
                     {
-                        // A new file starts with just the header, so the pad line lands inside
-                        // that section.
+                        // A new file starts with just the header, so the keys land inside that
+                        // section.
                         lines = new List<string> { "[ffxi.registry]" };
                     }
                     else
@@ -533,11 +534,24 @@ namespace VelriRel
                     // Find the [ffxi.registry] section
                     bool inFfxiSection = false;
                     // The pad value lists its six flags in the order ParsePadModeSettings reads
-                    // them. Default flags give "1,0,0,0,0,1". This pass copies every line and
-                    // rewrites or inserts only padmode000.
+                    // them. Default flags give "1,0,0,0,0,1". This pass copies every line,
+                    // rewrites each key of settingsToWrite that the section holds and inserts the
+                    // ones it lacks.
                     var resultLines = new List<string>();
                     bool sectionFound = false;
-                    bool padmodeAdded = false;
+                    var keysWritten = new HashSet<string>();
+
+                    // Keys are inserted at most once in the whole file.
+                    void AddMissingSettings()
+                    {
+                        foreach (var setting in settingsToWrite)
+                        {
+                            if (keysWritten.Add(setting.Key))
+                            {
+                                resultLines.Add($"{setting.Key} = {setting.Value}");
+                            }
+                        }
+                    }
 
                     // Process each line to find and update existing settings
                     foreach (var line in lines)
@@ -545,7 +559,7 @@ namespace VelriRel
                         var trimmedLine = line.Trim();
 
                         // The header match is exact and case-sensitive after trimming. If a second
-                        // [ffxi.registry] section appears, its padmode000 lines are rewritten too.
+                        // [ffxi.registry] section appears, its keys are rewritten too.
                         if (trimmedLine == "[ffxi.registry]")
                         {
                             sectionFound = true;
@@ -556,28 +570,24 @@ namespace VelriRel
 
                         if (inFfxiSection)
                         {
-                            // A line is inserted at most once in the whole file. It goes directly
-                            // above the next header, after any blank lines that end the section.
+                            // Missing keys go directly above the next header, after any blank
+                            // lines that end the section.
                             if (trimmedLine.StartsWith("["))
                             {
-                                // We've reached a new section, insert padmode000 before it if not added
-                                if (!padmodeAdded)
-                                {
-                                    resultLines.Add($"padmode000 = {padmodeValue}");
-                                    padmodeAdded = true;
-                                }
-
+                                AddMissingSettings();
                                 inFfxiSection = false;
                                 resultLines.Add(line);
                                 continue;
                             }
-                            // Check if this is padmode000 line to update it
-                            else if (trimmedLine.StartsWith("padmode000 =") || trimmedLine.StartsWith("padmode000="))
+
+                            // The line is rewritten in the form "key = value", and its original
+                            // indentation is dropped.
+                            var parts = trimmedLine.Split(new[] { '=' }, 2);
+                            var key = parts[0].Trim();
+                            if (parts.Length == 2 && settingsToWrite.TryGetValue(key, out var value))
                             {
-                                // The line is rewritten in the form "padmode000 = value", and its
-                                // original indentation is dropped.
-                                resultLines.Add($"padmode000 = {padmodeValue}");
-                                padmodeAdded = true;
+                                resultLines.Add($"{key} = {value}");
+                                keysWritten.Add(key);
                                 continue;
                             }
                         }
@@ -585,19 +595,16 @@ namespace VelriRel
                         resultLines.Add(line);
                     }
 
-                    // If we didn't find the section, add it with the padmode000 setting
+                    // A missing section is appended at the end of the file with every key. When
+                    // the section was the last one, its missing keys are appended at the end.
                     if (!sectionFound)
                     {
-                        // A missing section is appended at the end of the file. When the section
-                        // was the last one and had no pad line, the pad line is appended at the
-                        // end as well.
                         resultLines.Add("[ffxi.registry]");
-                        resultLines.Add($"padmode000 = {padmodeValue}");
+                        AddMissingSettings();
                     }
-                    else if (inFfxiSection && !padmodeAdded)
+                    else if (inFfxiSection)
                     {
-                        // If we were in the ffxi section at the end of file and haven't added padmode yet
-                        resultLines.Add($"padmode000 = {padmodeValue}");
+                        AddMissingSettings();
                     }
 
                     // Write the updated file
