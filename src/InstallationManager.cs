@@ -19,7 +19,7 @@ namespace VelriRel
         private readonly IProgress<double> _progressReporter;
         private readonly Action<string> _statusUpdater;
         private const string INSTALL_LOG_PATH = "install_log.txt";
-        private const string UPDATE_SERVER_URL = "https://updates.example";
+        public const string UPDATE_SERVER_URL = "https://updates.example";
 
         /// <summary>
         /// The constructor reads the registry at once, so IsInstalled and the settings path reflect
@@ -103,6 +103,8 @@ namespace VelriRel
         public async Task PerformInstallation(string installPath, CancellationToken cancellationToken)
         {
             _isInstalling = true;
+            // CancelInstallation cancels this source, as does the caller's token.
+            _cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
             try
             {
                 LogOperation("PerformInstallation", "Starting installation to: " + installPath);
@@ -136,14 +138,12 @@ namespace VelriRel
                 await updateManager.SaveInitialVersionAsync();
 
                 // The token is not passed to any step above and is checked only here, so a cancel
-                // request just skips this final block.
-                if (!cancellationToken.IsCancellationRequested)
-                {
-                    _gameSettings.InstallPath = installPath;
-                    _isInstalled = true;
-                    _progressReporter.Report(100);
-                    LogOperation("PerformInstallation", "Installation completed successfully");
-                }
+                // request skips this final block and reaches the caller as a cancellation.
+                _cancellationTokenSource.Token.ThrowIfCancellationRequested();
+                _gameSettings.InstallPath = installPath;
+                _isInstalled = true;
+                _progressReporter.Report(100);
+                LogOperation("PerformInstallation", "Installation completed successfully");
             }
             catch (OperationCanceledException)
             {
