@@ -68,6 +68,22 @@ namespace VelriRel.Tests
         }
 
         [Fact]
+        public void SaveToFile_RewritesExistingSectionAndInsertsBeforeNextHeader()
+        {
+            File.WriteAllLines(_configPath, new[] { "[DirectX]", "  vram = 128", "[Glide]", "VRAM = 128" });
+            var settings = new DGVoodooSettings { VRAMIndex = 3 };
+
+            settings.SaveToFile(_configPath);
+
+            var lines = File.ReadAllLines(_configPath);
+            Assert.Equal(8, lines.Length);
+            Assert.Equal($"{"VRAM",-35} = 1024", lines[1]);
+            Assert.Equal($"{"FastVideoMemoryAccess",-35} = false", lines[5]);
+            Assert.Equal("[Glide]", lines[6]);
+            Assert.Equal("VRAM = 128", lines[7]);
+        }
+
+        [Fact]
         public void MissingFile_IsNeitherReadNorCreated()
         {
             var settings = new DGVoodooSettings { VRAMIndex = 1 };
