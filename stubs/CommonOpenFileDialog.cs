@@ -19,24 +19,16 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 
         public CommonFileDialogResult ShowDialog()
         {
-            if (IsFolderPicker)
+            CommonItemDialog dialog = IsFolderPicker ? new OpenFolderDialog() : new OpenFileDialog();
+            dialog.InitialDirectory = InitialDirectory;
+            dialog.Title = Title;
+            if (dialog.ShowDialog() != true)
             {
-                var folderDialog = new OpenFolderDialog { InitialDirectory = InitialDirectory, Title = Title };
-                if (folderDialog.ShowDialog() == true)
-                {
-                    FileName = folderDialog.FolderName;
-                    return CommonFileDialogResult.Ok;
-                }
                 return CommonFileDialogResult.Cancel;
             }
 
-            var fileDialog = new OpenFileDialog { InitialDirectory = InitialDirectory, Title = Title };
-            if (fileDialog.ShowDialog() == true)
-            {
-                FileName = fileDialog.FileName;
-                return CommonFileDialogResult.Ok;
-            }
-            return CommonFileDialogResult.Cancel;
+            FileName = dialog is OpenFolderDialog folderDialog ? folderDialog.FolderName : ((OpenFileDialog)dialog).FileName;
+            return CommonFileDialogResult.Ok;
         }
     }
 }
