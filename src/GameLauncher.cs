@@ -106,10 +106,15 @@ namespace VelriRel
                 }
                 finally
                 {
-                    // Clean up the temporary VBS file
+                    // Clean up the temporary VBS file and the shortcut, which hold the password in
+                    // plain text. The shell has read the shortcut once Process.Start returns.
                     if (File.Exists(vbsPath))
                     {
                         File.Delete(vbsPath);
+                    }
+                    if (File.Exists(shortcutPath))
+                    {
+                        File.Delete(shortcutPath);
                     }
                 }
 
