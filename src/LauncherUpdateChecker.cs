@@ -290,8 +290,10 @@ namespace VelriRel
                 // The 3-second wait gives this process time to exit and release the executable
                 // before copy overwrites it. A failed executable copy pauses and exits, leaving
                 // the temp folder. A failed version-file copy still starts the new launcher. Every
-                // path is quoted, so spaces are allowed.
+                // path is quoted, so spaces are allowed. The script is written as UTF-8, and
+                // chcp 65001 makes cmd read the paths in that code page.
                 string batchContent = $@"@echo off
+chcp 65001 > nul
 echo Waiting for launcher to close...
 timeout /t 3 /nobreak > nul
 echo Updating launcher...

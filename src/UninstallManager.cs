@@ -48,6 +48,8 @@ namespace VelriRel
                 // path).
                 File.WriteAllText(cleanup, 
                     $"@echo off\r\n" +
+                    // Written as UTF-8, so cmd reads the paths below in that code page.
+                    $"chcp 65001 > nul\r\n" +
                     $"timeout /t 2 /nobreak > nul\r\n" +
                     $"del \"{launcherPath}\"\r\n" +
                     $"rd /s /q \"{installPath}\"\r\n" +
