@@ -635,7 +635,10 @@ namespace VelriRel
                     {
                         if (string.IsNullOrEmpty(file.DownloadUrl))
                         {
-                            file.DownloadUrl = _baseUrl + "/GameFiles/" + Uri.EscapeDataString(file.RelativePath);
+                            // Each path segment is escaped on its own and joined with '/', whichever
+                            // separator the manifest uses.
+                            file.DownloadUrl = _baseUrl + "/GameFiles/" +
+                                string.Join("/", file.RelativePath.Split('/', '\\').Select(Uri.EscapeDataString));
                         }
                     }
                 }
