@@ -221,16 +221,20 @@ namespace VelriRel
         }
 
         /// <summary>
-        /// Removes a partially installed directory.
+        /// Removes a partially installed directory and the registry entries that mark it
+        /// installed.
         /// </summary>
         public void CleanupIncompleteInstallation(string installPath)
         {
             try
             {
+                // SetupRegistry marked the game installed before its files were downloaded.
+                _isInstalled = false;
+                new UninstallManager(_gameSettings).RemoveRegistryEntries();
                 if (Directory.Exists(installPath))
                 {
-                    // Recursive delete of the whole folder; registry entries stay in place. A
-                    // failure, such as a locked file, is logged and swallowed.
+                    // Recursive delete of the whole folder. A failure, such as a locked file, is
+                    // logged and swallowed.
                     Directory.Delete(installPath, true);
                 }
                 LogOperation("CleanupIncompleteInstallation", "Cleaned up installation directory: " + installPath);
