@@ -130,8 +130,16 @@ namespace VelriRel
                     // the fixed values reported inside InstallDirectX.
                     await InstallDirectX();
                 }
-
-                // Clean up
+            }
+            catch (Exception ex)
+            {
+                // Messages nest through each layer, e.g. "Failed to install prerequisites: DirectX
+                // installation failed: Failed to run installer ...".
+                throw new Exception($"Failed to install prerequisites: {ex.Message}", ex);
+            }
+            finally
+            {
+                // Clean up, after a failed installer too
                 try
                 {
                     // Removal failure is ignored so a locked leftover file cannot fail an install
@@ -141,12 +149,6 @@ namespace VelriRel
                 catch (Exception)
                 {
                 }
-            }
-            catch (Exception ex)
-            {
-                // Messages nest through each layer, e.g. "Failed to install prerequisites: DirectX
-                // installation failed: Failed to run installer ...".
-                throw new Exception($"Failed to install prerequisites: {ex.Message}", ex);
             }
         }
 
