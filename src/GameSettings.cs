@@ -17,12 +17,12 @@ namespace VelriRel
     {
         #region Private Fields
         private string _installPath = string.Empty;
-        private int _gameWidth = 1920;
-        private int _gameHeight = 1080;
-        private int _backgroundWidth = 4096;
-        private int _backgroundHeight = 4096;
-        private int _menuWidth = 1920;
-        private int _menuHeight = 1080;
+        private int _gameWidth = Constants.DEFAULT_GAME_WIDTH;
+        private int _gameHeight = Constants.DEFAULT_GAME_HEIGHT;
+        private int _backgroundWidth = Constants.DEFAULT_BACKGROUND_WIDTH;
+        private int _backgroundHeight = Constants.DEFAULT_BACKGROUND_HEIGHT;
+        private int _menuWidth = Constants.DEFAULT_MENU_WIDTH;
+        private int _menuHeight = Constants.DEFAULT_MENU_HEIGHT;
         private bool _soundEnabled = true;
         private bool _soundAlwaysOn = false;
         private int _maxSounds = 12;

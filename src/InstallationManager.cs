@@ -142,7 +142,7 @@ namespace VelriRel
                 _cancellationTokenSource.Token.ThrowIfCancellationRequested();
                 _gameSettings.InstallPath = installPath;
                 _isInstalled = true;
-                _progressReporter.Report(100);
+                _progressReporter.Report(ProgressStages.INSTALLATION_COMPLETE);
                 LogOperation("PerformInstallation", "Installation completed successfully");
             }
             catch (OperationCanceledException)
