@@ -161,9 +161,7 @@ namespace VelriRel
             // The modules registered here are 32-bit, so the 32-bit view is used: on 64-bit Windows
             // SOFTWARE resolves under WOW6432Node, where InstallationManager and UninstallManager
             // look too.
-            var registryView = RegistryView.Registry32;
-            
-            using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView);
+            using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
                 
             foreach (var entry in registryData)
             {
@@ -485,9 +483,8 @@ namespace VelriRel
                 // section's map, so that section's earlier values are dropped.
                 if (trimmedLine.StartsWith("[") && trimmedLine.EndsWith("]"))
                 {
-                    var sectionKey = trimmedLine;
                     currentSection = new Dictionary<string, string>();
-                    result[sectionKey] = currentSection;
+                    result[trimmedLine] = currentSection;
                 }
                 else if (currentSection != null)
                 {
