@@ -283,8 +283,8 @@ namespace VelriRel
                 using var key = Registry.LocalMachine.OpenSubKey(DIRECTX_REG_PATH);
                 if (key == null) return false;
 
-                var totalDX = key.GetValue("Version") as string;
-                if (string.IsNullOrEmpty(totalDX)) return false;
+                var directXVersion = key.GetValue("Version") as string;
+                if (string.IsNullOrEmpty(directXVersion)) return false;
 
                 var directX9Path = @"SOFTWARE\Microsoft\DirectX\Microsoft DirectX 9.0c (4.09.0000.0904)";
                 using var dx9Key = Registry.LocalMachine.OpenSubKey(directX9Path);
