@@ -58,7 +58,6 @@ namespace VelriRel
             // their values when the bindings first read them.
             DataContext = this;
             
-            // Add DGVoodoo settings load
             string dgVoodooPath = Path.Combine(_gameSettings.InstallPath, "bootloader", "dgvoodoo.conf");
             if (File.Exists(dgVoodooPath))
             {
